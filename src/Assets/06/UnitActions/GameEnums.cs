@@ -38,13 +38,6 @@ public enum CaseType
     NONE
 }
 
-public enum EmoType
-{
-    NORMAL,
-    ANGRY,
-    FUNNY
-}
-
 enum GAME_STATE
 {
     MAP,

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-public enum ActionType { NONE, ADDIT, REMOVE, FIGHT }
 
 [System.Serializable]
 public class JAction 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum CaseSub { OR, AND, NOR, XOR }
-public enum CaseType { NONE, HAS, NOT }
 [System.Serializable]
 public class JSubCase
 {
