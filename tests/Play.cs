@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test plays a fresh game from the menu, with its own save folder.</summary>
+public abstract class Play
+{
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected Play()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+        Console.SetError(TextWriter.Null);
+        Scenes.Start();
+    }
+
+    protected static UnitManager UM { get { return Object.FindObjectOfType<UnitManager>(); } }
+    protected static DataSaver DS { get { return Object.FindObjectOfType<DataSaver>(); } }
+    protected static Unit Unit(string name) { return UM.GetUnitByName(name); }
+    protected static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
+
+    protected static void Click(params string[] names)
+    {
+        foreach (string name in names)
+        {
+            Assert.True(Host.Click(name), "no button " + name + " on\n" + Host.Screen());
+            PlayerLoop.Frame();
+        }
+    }
+
+    protected static void Key(KeyCode key) { PlayerLoop.Press(key); PlayerLoop.Frame(); }
+    protected static void Wait(float seconds) { PlayerLoop.Run(seconds); }
+    protected static string Text(string name) { return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text; }
+
+    /// <summary>New game in slot 1, on the map.</summary>
+    protected static void NewGame()
+    {
+        Click("New");
+        Wait(0.5f);
+        Click("Slot1");
+        Wait(0.5f);
+    }
+}
