@@ -362,14 +362,14 @@ public class JGlobal : MonoBehaviour {
         bool isSound;
         bool isMusic;
         AudioManager.Instance.GetMute(out isSound, out isMusic);
-        AudioManager.Instance.SetSound(isMusic);
+        AudioManager.Instance.SetSound(isSound);
     }
 
     public void Music(bool inp) {
         bool isSound;
         bool isMusic;
         AudioManager.Instance.GetMute(out isSound, out isMusic);
-        AudioManager.Instance.SetMusic(isSound);
+        AudioManager.Instance.SetMusic(isMusic);
     }
 
     public void Save() {
