@@ -215,7 +215,7 @@ public class JDialogManager
                             if (l.Name.Equals(jc.IDrecipient))
                             {
                                 Debug.Log("Traveling to " + jc.IDrecipient);
-                                MCcontrol.GoToInstant(l, true);
+                                MCcontrol.GoTo(l, true);
                                 isEnded = true;
                                 break;
                             }
