@@ -113,9 +113,10 @@ public static class Scenes
         AddLocation(MC, "Tower", "mage", "tower", true, true, 100, -200);
         QuestShow Qs = Obj("Quests", canvas, typeof(Text)).AddComponent<QuestShow>();
 
-        // Battle: JBattle sits on a child of the JGlobal object and starts before it, as in the Unity scene
+        // Battle: JBattle sits on a child of the JGlobal object; its object comes first so that it starts first, as in the Unity scene
+        JBattle JB = Obj("Battle", null).AddComponent<JBattle>();
         GameObject global = Obj("Global", null);
-        JBattle JB = Obj("Battle", global.transform).AddComponent<JBattle>();
+        JB.transform.SetParent(global.transform);
         GameObject battleScr = Obj("BattleScreen", canvas);
         battleScr.transform.position = new Vector3(0, 15);
         BuildBattle(JB, battleScr.transform);
@@ -150,7 +151,7 @@ public static class Scenes
         JG.SP = GameObject.Prefab("ScreenWipe", typeof(SliderGo)).GetComponent<SliderGo>();
         GameObject scrollButt = GameObject.Prefab("ScrollButt", typeof(RectTransform), typeof(Button));
         scrollButt.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 30);
-        Label("Label", scrollButt.transform, "");
+        Label("Item", scrollButt.transform, "");
         JG.ScrollButt = scrollButt;
         Transform UR = Obj("UnitsRoot", null).transform;
         Transform spots = Obj("Spots", UR).transform;
