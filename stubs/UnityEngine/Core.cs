@@ -24,7 +24,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
     }
 
     public struct Color
@@ -55,7 +54,7 @@ namespace UnityEngine
         public static float deltaTime { get { return PlayerLoop.Step; } }
     }
 
-    public enum KeyCode { None, UpArrow, DownArrow, LeftArrow, RightArrow, C, X, Z, I, Space, Return, Escape, F4, F5 }
+    public enum KeyCode { UpArrow, DownArrow, LeftArrow, RightArrow, C, X, Z, I, Space, Return, Escape, F4, F5 }
 
     public static class Input
     {
@@ -148,15 +147,13 @@ namespace UnityEngine
     /// <summary>A blank placeholder: no sound here.</summary>
     public class AudioClip : Object { }
 
+    /// <summary>Holds its clip and mute flag; no sound is played here.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public bool mute;
-        public bool isPlaying { get; private set; }
-        public AudioClip lastPlayed { get; private set; }
-        public void Play() { isPlaying = true; lastPlayed = clip; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { lastPlayed = clip; }
+        public void Play() { }
+        public void PlayOneShot(AudioClip clip) { }
     }
 
     public class Animator : Behaviour
