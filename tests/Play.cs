@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Each test plays a fresh game from the menu, with its own save folder.</summary>
-public abstract class Play
+public abstract class Play : IDisposable
 {
     protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -17,6 +17,11 @@ public abstract class Play
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
         Console.SetError(TextWriter.Null);
         Scenes.Start();
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(DataPath)) { Directory.Delete(DataPath, true); }
     }
 
     protected static UnitManager UM { get { return Object.FindObjectOfType<UnitManager>(); } }
