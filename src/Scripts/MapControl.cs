@@ -138,7 +138,8 @@ public class MapControl : MonoBehaviour
             Delta = DestCoord - StartCoord;
             Delta.z = 0;
             time = Delta.magnitude/100;
-            Delta = Delta / (time);
+            if (time > 0)
+                Delta = Delta / (time);
             Selected = L;
         }
     }
