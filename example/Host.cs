@@ -78,7 +78,8 @@ public static class Host
                 PlayerLoop.Frame();
                 break;
             case "wait":
-                PlayerLoop.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+                if (!float.TryParse(arg, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float seconds)) { Console.WriteLine("no number " + arg); return true; }
+                PlayerLoop.Run(seconds);
                 break;
             case "quit":
                 return false;

@@ -17,6 +17,7 @@ public class MenuTests : Play
         Assert.DoesNotContain("Cave", screen);
         Assert.Contains("Quests: [ ] Ask the merchant in the village for work", screen);
         Assert.Empty(PlayerLoop.Errors);
+        Assert.True(Host.Command("wait x"));
     }
 
     [Fact]
@@ -115,6 +116,10 @@ public class MenuTests : Play
         Assert.Equal("Village", DS.LastLoc);
         Assert.Contains("Cave: Cave", Host.Screen());
         Assert.Contains("[V] Ask the merchant", Host.Screen());
+
+        Visit("Village");
+        Assert.StartsWith("Welcome", Text("FoeSays"));
+        Assert.Equal(0, JDC.JMC.TravelerIco.transform.localPosition.x);
     }
 
     [Fact]
