@@ -107,7 +107,6 @@ public class JDialogManager
         if (ActionStack.Count > 0)
         {
             int t_int = -1;
-            int t_targetOption = -1;
             int t_targetGroup = 0;
             foreach (JAction jc in ActionStack)
             {
@@ -177,7 +176,6 @@ public class JDialogManager
                             {
                                 if (t_int >= 0)
                                 {
-                                    int tmp = jc.Qnty;
                                     targ.WoundMe(-jc.Qnty);
                                 }
                                 Debug.Log("removing " + jc.IDrecipient + " " + jc.IDdonor + " wounds " + jc.Qnty);
@@ -479,11 +477,8 @@ public class JDialogManager
     public bool CheckCase(JSubCase jsc)//for this case
     {
         bool a = false;
-        int t_int = -1;
-        int t_targetOption = -1;
         Unit targ = null;
         string targetID = jsc.IDrecipient;
-        string s_targ = string.Empty;
         switch (jsc.CType)
         {
             case CaseType.QST:
@@ -666,8 +661,7 @@ public class JDialogManager
     }
     bool CheckCases(JOption jo)
     {
-        bool a = false;
-        a = CheckCase(jo.Case);
+        bool a = CheckCase(jo.Case);
         foreach (JSubCase jsc in jo.Case.Subcases)
         {
             bool b = CheckCase(jsc);
@@ -900,8 +894,6 @@ public class JDialogClass : MonoBehaviour
                 {
                     if (i == JDM.CurSel)
                     {
-                        float alpha = -i + 3;
-                        alpha *= 0.342f;
                         TextOutBox.text += "<color='magenta'><b>-></b></color>" + "<color='white'>";
                     }
                     else

@@ -106,7 +106,7 @@ public class JGlobal : MonoBehaviour {
             if (!isInvManagment)
             {
                 isInvManagment = true;
-                PlayerInv.transform.DOMoveX(-0f, 0.5f);
+                PlayerInv.transform.DOMoveX(0f, 0.5f);
             }
             else {
                 isInvManagment = false;
@@ -133,9 +133,7 @@ public class JGlobal : MonoBehaviour {
 
     public void SellPlayerItem() {
 
-        int Bonuce;
-        
-        Bonuce = (int)Mathf.Ceil(Player.GetPrice() * Player.JU.ShoppingBonus);
+        int Bonuce = (int)Mathf.Ceil(Player.GetPrice() * Player.JU.ShoppingBonus);
 
         if (Bonuce>0 && Foe.GetGold() >= Bonuce)
         {
@@ -149,9 +147,7 @@ public class JGlobal : MonoBehaviour {
 
     public void SellFoeItem()
     {
-        int Bonuce;
-
-        Bonuce = (int)Mathf.Ceil(Foe.GetPrice() * Foe.JU.ShoppingBonus);
+        int Bonuce = (int)Mathf.Ceil(Foe.GetPrice() * Foe.JU.ShoppingBonus);
 
         if (Bonuce>0 && Player.GetGold() >= Bonuce)
         {
@@ -165,9 +161,7 @@ public class JGlobal : MonoBehaviour {
 
     public void TransferItem(Unit Seller, Unit Buyer)
     {
-        int Bonuce;
-
-        Bonuce = (int)Mathf.Ceil(Seller.GetPrice() * Seller.JU.ShoppingBonus);
+        int Bonuce = (int)Mathf.Ceil(Seller.GetPrice() * Seller.JU.ShoppingBonus);
 
         if (Bonuce>0 && Buyer.GetGold() >= Bonuce)
         {
@@ -429,10 +423,7 @@ public class JGlobal : MonoBehaviour {
         //Weared Slots Inventory Fill
         foreach (var pw in Player.WearedSlots)
         {
-            string newtext = string.Empty;
-            {
-                newtext = pw.ShortName;
-            }
+            string newtext = pw.ShortName;
             GameObject nwewObj = Instantiate(ScrollButt);
             nwewObj.transform.SetParent(Weared.transform);
             nwewObj.transform.localScale = new Vector3(1, 1, 1);
@@ -450,9 +441,8 @@ public class JGlobal : MonoBehaviour {
 
         //Inverntory
         for (int i = 0; i < Player.BackPack.Count; i++) {
-            string newtext = string.Empty;
             PocketItem pi = Player.BackPack[i];
-            newtext = pi.ShortName+"     x"+pi.Qnty;
+            string newtext = pi.ShortName+"     x"+pi.Qnty;
             GameObject nwewObj = Instantiate(ScrollButt);
             nwewObj.transform.SetParent(ScrollContentPlayer.transform);
             nwewObj.transform.localScale = new Vector3(1, 1, 1);
@@ -493,9 +483,8 @@ public class JGlobal : MonoBehaviour {
 
             for (int i = 0; i < Player.BackPack.Count; i++)
             {
-                string newtext = string.Empty;
                 PocketItem pi = Player.BackPack[i];
-                newtext = pi.ShortName + "     x" + pi.Qnty +" ["+ pi.Cost * Player.JU.ShoppingBonus+"]"+Player.Coins.Desc;
+                string newtext = pi.ShortName + "     x" + pi.Qnty +" ["+ pi.Cost * Player.JU.ShoppingBonus+"]"+Player.Coins.Desc;
                 GameObject nwewObj = Instantiate(ScrollButt);
                 nwewObj.transform.SetParent(ScrollContentTrade1.transform);
                 nwewObj.transform.localScale = new Vector3(1, 1, 1);
@@ -514,9 +503,8 @@ public class JGlobal : MonoBehaviour {
 
             for (int i = 0; i < Foe.BackPack.Count; i++)
             {
-                string newtext = string.Empty;
                 PocketItem pi = Foe.BackPack[i];
-                newtext = pi.ShortName + "     x" + pi.Qnty + " [" + pi.Cost * Foe.JU.ShoppingBonus + "]" + Foe.Coins.Desc;
+                string newtext = pi.ShortName + "     x" + pi.Qnty + " [" + pi.Cost * Foe.JU.ShoppingBonus + "]" + Foe.Coins.Desc;
                 GameObject nwewObj = Instantiate(ScrollButt);
                 nwewObj.transform.SetParent(ScrollContentTrade2.transform);
                 nwewObj.transform.localScale = new Vector3(1, 1, 1);

@@ -103,7 +103,7 @@ public class Unit : MonoBehaviour
                 {
                     if (PI.iName.Equals(Sx))
                     {
-                        PocketItem clone = AddItem(PI, Q);
+                        AddItem(PI, Q);
                         break;
                     }
                 }
@@ -113,12 +113,11 @@ public class Unit : MonoBehaviour
         //заполнение пакета
         foreach (string S in JU.PreWearedItems)
         {
-            string Sx = S;
             if (BasePocketItemCollection != null && BasePocketItemCollection.Items != null)
             {
                 foreach (PocketItem PI in BasePocketItemCollection.Items)
                 {
-                    if (PI.iName.Equals(Sx))
+                    if (PI.iName.Equals(S))
                     {
                         AddItem(PI, 1);
                         Wear(PI);
@@ -285,8 +284,7 @@ public class Unit : MonoBehaviour
     {
         if (!I.iName.Equals(Coins.iName))
         {
-            PocketItem clone = new PocketItem();
-            clone = I.Clone();
+            PocketItem clone = I.Clone();
             clone.Qnty = Q;
             bool flag = false;
             foreach (PocketItem PI in BackPack)
@@ -312,14 +310,7 @@ public class Unit : MonoBehaviour
         bool OK = false;
         if (!N.Equals(Coins))
         {
-            if (N.Qnty > Q)
-            {
-                OK = true;
-            }
-            else
-            {
-                OK = true;
-            }
+            OK = true;
             N.Qnty -= Q;
             BackPack.RemoveAll(x => x.Qnty <= 0);
         }

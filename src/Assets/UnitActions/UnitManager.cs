@@ -27,14 +27,11 @@ public class UnitSaver
         Name = u.Name;
         foreach (PocketItem PI in u.BackPack)
         {
-            string aname = PI.iName + "#" + PI.Qnty;
-
-            Items.Add(aname);
+            Items.Add(PI.iName + "#" + PI.Qnty);
         }
         foreach (PocketItem PI in u.WearedSlots)
         {
-            string aname = PI.iName;
-            WearedItems.Add(aname);
+            WearedItems.Add(PI.iName);
         }
         if (u.Coins != null)
         {
@@ -77,7 +74,7 @@ public class UnitSaver
                 {
                     if (PI.iName.Equals(Sx))
                     {
-                        PocketItem clone = u.AddItem(PI, Q);
+                        u.AddItem(PI, Q);
                         break;
                     }
                 }

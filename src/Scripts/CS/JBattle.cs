@@ -496,8 +496,7 @@ public	Transform FoeHits;
     /// <param name="M">Marker gameobject (pregab)</param>
     private void GenFoeActions(List<Triplet<GameObject, float>> LL, GameObject M)
     {
-        int N = MaxAttacks;
-        N = Mathf.Min(MaxAttacks, FoeBS.AP);
+        int N = Mathf.Min(MaxAttacks, FoeBS.AP);
 
         float xgamble = MaxTime / (N + 1);
         float offset = xgamble / 2;
@@ -512,8 +511,7 @@ public	Transform FoeHits;
             G.transform.localScale = new Vector3(1, 1, 1);
             G.GetComponent<TimeMarker>().SetBar((MaxTime - offset) * g, attspan / MaxTime, true);
             G.SetActive(false);
-            Triplet<GameObject, float> aa = new Triplet<GameObject, float>(G, offset, FoeDNA[i]);
-            LL.Add(aa);
+            LL.Add(new Triplet<GameObject, float>(G, offset, FoeDNA[i]));
             offset += xgamble;
         }
     }
@@ -568,9 +566,7 @@ public	Transform FoeHits;
     }
     void FoeMachine(GUARD G)
     {
-        int Gint = 0;
-        Gint = (int)G;
-        FoeMachine(Gint - 1);
+        FoeMachine((int)G - 1);
     }
     public void FoeMachine(int i)
     {
@@ -1036,8 +1032,7 @@ public	Transform FoeHits;
             if (Input.GetKeyDown(KeyCode.C)) { JoyButtons(5); }
             if(Input.GetKeyDown(KeyCode.X)) { UseRage(); }
 
-            float un = 0;
-            un = RageQTE / MaxPause;
+            float un = RageQTE / MaxPause;
             RageBar.color = new Color(1 - un, un, 0.1f);
 
 			RageBar.fillAmount = RageQTE / MaxPause;
