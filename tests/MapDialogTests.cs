@@ -51,8 +51,8 @@ public class MapDialogTests : Play
         Scenes.Start();
         Click("RU");
         NewGame();
-        DS.Quests[1].status = 2;
-        DS.Quests[2].status = 3;
+        DS.Quests[1].status = QuestStatus.FINISHED;
+        DS.Quests[2].status = QuestStatus.FAILED;
         Wait(0.1f);
         Assert.Equal("[ ] Спроси торговца в деревне о работе\n[V] Избавься от разбойника в лесу\n[X] Открой запечатанную комнату башни\n", Text("Quests"));
         Visit("Village");
@@ -71,9 +71,9 @@ public class MapDialogTests : Play
         SkipTalk();
         JDialogManager JDM = JDC.JDM;
         Unit("player").OptionsMemory["job"] = true;
-        DS.Quests[0].status = 1;
-        DS.Quests[1].status = 2;
-        DS.Quests[2].status = 3;
+        DS.Quests[0].status = QuestStatus.ACTIVE;
+        DS.Quests[1].status = QuestStatus.FINISHED;
+        DS.Quests[2].status = QuestStatus.FAILED;
 
         Assert.True(JDM.CheckCase(Case(CaseType.CHECK, "player", "potion", 2)));
         Assert.False(JDM.CheckCase(Case(CaseType.CHECK, "player", "potion", 3)));
@@ -137,7 +137,7 @@ public class MapDialogTests : Play
         Assert.Contains(JDM.ActiveOptions, o => o.ID == 2);
         Assert.True(DS.LocationSaver["Cave"]);
         Assert.True(Unit("mage").OptionsMemory["pupil"]);
-        Assert.Equal(3, DS.Quests[2].status);
+        Assert.Equal(QuestStatus.FAILED, DS.Quests[2].status);
         Assert.True(JDM.isShop);
         Assert.Equal(3, player.HP);
         Assert.Equal("isB", player.GetComponent<Animator>().lastTrigger);

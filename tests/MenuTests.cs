@@ -41,19 +41,19 @@ public class MenuTests : Play
     {
         NewGame();
         DS.LastLoc = "Forest";
-        DS.Quests[0].status = 2;
+        DS.Quests[0].status = QuestStatus.FINISHED;
         DS.SaveLoc("Cave", true);
         DS.SaveToJson("save_data");
 
         DS.LastLoc = "none";
         DS.Map = "menu";
-        DS.Quests[0].status = 1;
+        DS.Quests[0].status = QuestStatus.ACTIVE;
         DS.SaveLoc("Cave", false);
         DS.LoadFromJson("save_data");
 
         Assert.Equal("Forest", DS.LastLoc);
         Assert.Equal("intro_demo", DS.Map);
-        Assert.Equal(2, DS.Quests[0].status);
+        Assert.Equal(QuestStatus.FINISHED, DS.Quests[0].status);
         Assert.True(DS.LocationSaver["Cave"]);
         Assert.True(File.Exists(Path.Combine(DataPath, "saves", "1", "save_data.json")));
     }
@@ -112,7 +112,7 @@ public class MenuTests : Play
         Assert.Equal(10, player.GetGold());
         Assert.Equal(3, player.HP);
         Assert.True(player.OptionsMemory["job"]);
-        Assert.Equal(new[] { 2, 1, 0 }, DS.Quests.Select(q => q.status));
+        Assert.Equal(new[] { QuestStatus.FINISHED, QuestStatus.ACTIVE, QuestStatus.SLEEP }, DS.Quests.Select(q => q.status));
         Assert.Equal("Village", DS.LastLoc);
         Assert.Contains("Cave: Cave", Host.Screen());
         Assert.Contains("[V] Ask the merchant", Host.Screen());

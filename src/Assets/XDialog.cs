@@ -203,7 +203,7 @@ public class JDialogManager
                             if (qm.name.Equals(jc.IDrecipient))
                             {
                                 Debug.Log("Changing Quest" + jc.IDrecipient + "to " + jc.Qnty);
-                                qm.status = jc.Qnty;
+                                qm.status = (QuestStatus)jc.Qnty;
                             }
                         }
                         break;
@@ -486,7 +486,7 @@ public class JDialogManager
                 {
                     if (qm.name.Equals(jsc.IDrecipient))
                     {
-                        if (qm.status == 1)
+                        if (qm.status == QuestStatus.ACTIVE)
                         {
                             Debug.Log("Quest" + jsc.IDrecipient + "is active");
                             a = true;
@@ -499,7 +499,7 @@ public class JDialogManager
                 {
                     if (qm.name.Equals(jsc.IDrecipient))
                     {
-                        if (qm.status == 2)
+                        if (qm.status == QuestStatus.FINISHED)
                         {
                             Debug.Log("Quest" + jsc.IDrecipient + "is finished");
                             a = true;
@@ -512,7 +512,7 @@ public class JDialogManager
                 {
                     if (qm.name.Equals(jsc.IDrecipient))
                     {
-                        if (qm.status == 3)
+                        if (qm.status == QuestStatus.FAILED)
                         {
                             Debug.Log("Quest" + jsc.IDrecipient + "is failed");
                             a = true;

@@ -22,11 +22,11 @@ public class QuestShow : MonoBehaviour
         
         foreach (QuestMemo q in QM)
         {
-            if (q.status == 1)
+            if (q.status == QuestStatus.ACTIVE)
                 Quests.Add("[ ] "+q.Memo[(int)DataSaver.DSREf.Lang]);
-            if (q.status == 2)
+            if (q.status == QuestStatus.FINISHED)
                 Quests.Add("[V] " + q.Memo[(int)DataSaver.DSREf.Lang]);
-            if (q.status == 3)
+            if (q.status == QuestStatus.FAILED)
                 Quests.Add("[X] " + q.Memo[(int)DataSaver.DSREf.Lang]);
         }
     }

@@ -783,7 +783,7 @@ public	Transform FoeHits;
         int ufh = UnitFirstHits();
         StopHitCoroutines();
 
-        if (ufh == (-1)) { ReducePlayerHP(); }
+        if (ufh == FOE) { ReducePlayerHP(); }
         if (ufh == YOU) { ReduceFoeHP(); }
         else if (ufh == 0)
         {
