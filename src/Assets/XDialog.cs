@@ -39,7 +39,7 @@ public class JDialogManager
     public JOption CurOption;    
     public List<JOption> ActiveOptions;
     public List<JAction> ActionStack;
-    public List<JPhrase> PrasesStack;
+    public List<JPhrase> PhrasesStack;
     public int CurSel;
     public bool isEnded;
     public Text FT;
@@ -54,7 +54,7 @@ public class JDialogManager
     public bool isFight;
     public bool isShop;
     private string phrasalCollector;
-    private string pharasalTarget;
+    private string phrasalTarget;
     public List<Unit> Units;
     public List<PocketItem> ItemLib;
     Unit Foe;
@@ -65,14 +65,14 @@ public class JDialogManager
     {
         DS = ds;
         phrasalCollector = string.Empty;
-        pharasalTarget = "player";
+        phrasalTarget = "player";
         CurOption = null;    
         isReadyToSel = true;
         isEnded = false;
         CurSel = -1;
         ActiveOptions = new List<JOption>();
         ActionStack = new List<JAction>();
-        PrasesStack = new List<JPhrase>();
+        PhrasesStack = new List<JPhrase>();
     }
     public void SetPlayer(Unit P)
     {
@@ -333,14 +333,14 @@ public class JDialogManager
                             Debug.Log("Target: " + targ + " " + Foe.Name);
                             if (jc.isIt)
                             {
-                                foreach (PocketItem ppp in ItemLib)
+                                foreach (PocketItem item in ItemLib)
                                 {
                                     
-                                    if (ppp.iName.Equals(jc.IDdonor))
+                                    if (item.iName.Equals(jc.IDdonor))
                                     {
-                                        Debug.Log(targ+" "+ppp);
-                                        Msgs.text += "\n " + targ + " get " + ppp.iName;
-                                        targ.AddItem(ppp, jc.Qnty);
+                                        Debug.Log(targ+" "+item);
+                                        Msgs.text += "\n " + targ + " get " + item.iName;
+                                        targ.AddItem(item, jc.Qnty);
                                     }
                                 }
                             }
@@ -384,11 +384,11 @@ public class JDialogManager
     }
     public int ShowText()
     {
-        Debug.Log("Showing texts " + PrasesStack.Count);
+        Debug.Log("Showing texts " + PhrasesStack.Count);
         int syllableNumber = 0;
         int CPS = 80; //Characters per phrase
         int maxChars = CPS;
-        if (PrasesStack.Count == 0)
+        if (PhrasesStack.Count == 0)
         {
             PT.gameObject.SetActive(false);
             FT.gameObject.SetActive(false);
@@ -399,18 +399,18 @@ public class JDialogManager
             string phrasalBit = string.Empty; //clear
             if (phrasalCollector.Length == 0)//if collectable meas the end of curr and movemovement to new phrase
             {
-                phrasalCollector = PrasesStack[0].Text;
-                pharasalTarget = PrasesStack[0].IDteller;
-                PEmo = (int)PrasesStack[0].ET;
+                phrasalCollector = PhrasesStack[0].Text;
+                phrasalTarget = PhrasesStack[0].IDteller;
+                PEmo = (int)PhrasesStack[0].ET;
                 Pbubl.sprite = Bubles[PEmo];
-                FEmo = (int)PrasesStack[0].ET;
+                FEmo = (int)PhrasesStack[0].ET;
                 Fbubl.sprite = Bubles[FEmo];
             }
             if (phrasalCollector.Length <= maxChars)
             {
                 phrasalBit = phrasalCollector;
                 phrasalCollector = string.Empty;
-                PrasesStack.RemoveAt(0);
+                PhrasesStack.RemoveAt(0);
             }
             else
             {
@@ -425,7 +425,7 @@ public class JDialogManager
             isReadyToSel = false;
             FT.color = CurrentDialog.MyColor;
             syllableNumber = phrasalBit.Length;
-            if (pharasalTarget.Equals("foe"))
+            if (phrasalTarget.Equals("foe"))
             {
 
                 PT.gameObject.SetActive(false);
@@ -453,14 +453,14 @@ public class JDialogManager
         {
             foreach (JPhrase jp in CurOption.Phrases)
             {
-                PrasesStack.Add(jp);
+                PhrasesStack.Add(jp);
             }
         }
     }
     public void IterateDialog()
     {
         Msgs.text = string.Empty;
-        PrasesStack.Clear();//forget prevoius phrases
+        PhrasesStack.Clear();//forget prevoius phrases
         ActionStack.Clear();//forget prevoius actions
         Debug.Log("Iterating Dialog");
         if (CurOption != null)
@@ -851,7 +851,7 @@ public class JDialogClass : MonoBehaviour
         if (isReady)
         {
             JDM.ShowIntro();
-            if (JDM.PrasesStack.Count > 0)
+            if (JDM.PhrasesStack.Count > 0)
             {
                 isTalking = true;
             }
@@ -869,7 +869,7 @@ public class JDialogClass : MonoBehaviour
             TextOutBox.text = "...";
             JDM.IterateDialog();
             deltaOptions = 0;
-            if (JDM.PrasesStack.Count > 0)
+            if (JDM.PhrasesStack.Count > 0)
             {
                 isTalking = true;
             }

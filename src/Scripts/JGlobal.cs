@@ -133,42 +133,42 @@ public class JGlobal : MonoBehaviour {
 
     public void SellPlayerItem() {
 
-        int Bonuce = (int)Mathf.Ceil(Player.GetPrice() * Player.JU.ShoppingBonus);
+        int Price = (int)Mathf.Ceil(Player.GetPrice() * Player.JU.ShoppingBonus);
 
-        if (Bonuce>0 && Foe.GetGold() >= Bonuce)
+        if (Price>0 && Foe.GetGold() >= Price)
         {
             string ItemName = Player.GetItemSel();
 
-            Player.SellItem(Bonuce, 1, UM.IW);
-            Foe.BuyItem(ItemName, UM.IW, 1, Bonuce);
+            Player.SellItem(Price, 1, UM.IW);
+            Foe.BuyItem(ItemName, UM.IW, 1, Price);
         }
         UpdateTradeText();
     }
 
     public void SellFoeItem()
     {
-        int Bonuce = (int)Mathf.Ceil(Foe.GetPrice() * Foe.JU.ShoppingBonus);
+        int Price = (int)Mathf.Ceil(Foe.GetPrice() * Foe.JU.ShoppingBonus);
 
-        if (Bonuce>0 && Player.GetGold() >= Bonuce)
+        if (Price>0 && Player.GetGold() >= Price)
         {
             string ItemName = Foe.GetItemSel();
 
-            Foe.SellItem(Bonuce, 1, UM.IW);
-            Player.BuyItem(ItemName, UM.IW, 1, Bonuce);
+            Foe.SellItem(Price, 1, UM.IW);
+            Player.BuyItem(ItemName, UM.IW, 1, Price);
         }
         UpdateTradeText();
     }
 
     public void TransferItem(Unit Seller, Unit Buyer)
     {
-        int Bonuce = (int)Mathf.Ceil(Seller.GetPrice() * Seller.JU.ShoppingBonus);
+        int Price = (int)Mathf.Ceil(Seller.GetPrice() * Seller.JU.ShoppingBonus);
 
-        if (Bonuce>0 && Buyer.GetGold() >= Bonuce)
+        if (Price>0 && Buyer.GetGold() >= Price)
         {
             string ItemName = Seller.GetItemSel();
 
-            Seller.SellItem(Bonuce, 1, UM.IW);
-            Buyer.BuyItem(ItemName, UM.IW, 1, Bonuce);
+            Seller.SellItem(Price, 1, UM.IW);
+            Buyer.BuyItem(ItemName, UM.IW, 1, Price);
         }
         UpdateTradeText();
     }
@@ -424,11 +424,11 @@ public class JGlobal : MonoBehaviour {
         foreach (var pw in Player.WearedSlots)
         {
             string newtext = pw.ShortName;
-            GameObject nwewObj = Instantiate(ScrollButt);
-            nwewObj.transform.SetParent(Weared.transform);
-            nwewObj.transform.localScale = new Vector3(1, 1, 1);
-            nwewObj.GetComponent<Button>().onClick.AddListener(() => OnItemSelectOnDoll(pw)); 
-            Text txt = nwewObj.GetComponentInChildren<Text>();
+            GameObject newObj = Instantiate(ScrollButt);
+            newObj.transform.SetParent(Weared.transform);
+            newObj.transform.localScale = new Vector3(1, 1, 1);
+            newObj.GetComponent<Button>().onClick.AddListener(() => OnItemSelectOnDoll(pw)); 
+            Text txt = newObj.GetComponentInChildren<Text>();
             if (txt != null)
             {
                 if (pw == Player.Selected)
@@ -443,11 +443,11 @@ public class JGlobal : MonoBehaviour {
         for (int i = 0; i < Player.BackPack.Count; i++) {
             PocketItem pi = Player.BackPack[i];
             string newtext = pi.ShortName+"     x"+pi.Qnty;
-            GameObject nwewObj = Instantiate(ScrollButt);
-            nwewObj.transform.SetParent(ScrollContentPlayer.transform);
-            nwewObj.transform.localScale = new Vector3(1, 1, 1);
-            nwewObj.GetComponent<Button>().onClick.AddListener(()=> OnItemSelectInInv(pi));
-            Text txt = nwewObj.GetComponentInChildren<Text>();
+            GameObject newObj = Instantiate(ScrollButt);
+            newObj.transform.SetParent(ScrollContentPlayer.transform);
+            newObj.transform.localScale = new Vector3(1, 1, 1);
+            newObj.GetComponent<Button>().onClick.AddListener(()=> OnItemSelectInInv(pi));
+            Text txt = newObj.GetComponentInChildren<Text>();
             if (txt!=null) {
                 if (pi == Player.Selected) {
                     newtext = "*"+newtext+"*";
@@ -456,9 +456,9 @@ public class JGlobal : MonoBehaviour {
             }
         }
 
-        Vector2 rrr = ScrollContentPlayer.GetComponent<RectTransform>().offsetMin;
-        rrr = new Vector2(rrr.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Player.BackPack.Count);
-        ScrollContentPlayer.GetComponent<RectTransform>().offsetMin = rrr;
+        Vector2 offset = ScrollContentPlayer.GetComponent<RectTransform>().offsetMin;
+        offset = new Vector2(offset.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Player.BackPack.Count);
+        ScrollContentPlayer.GetComponent<RectTransform>().offsetMin = offset;
     }
 
     private void UpdateTradeText() {
@@ -485,11 +485,11 @@ public class JGlobal : MonoBehaviour {
             {
                 PocketItem pi = Player.BackPack[i];
                 string newtext = pi.ShortName + "     x" + pi.Qnty +" ["+ pi.Cost * Player.JU.ShoppingBonus+"]"+Player.Coins.Desc;
-                GameObject nwewObj = Instantiate(ScrollButt);
-                nwewObj.transform.SetParent(ScrollContentTrade1.transform);
-                nwewObj.transform.localScale = new Vector3(1, 1, 1);
-                nwewObj.GetComponent<Button>().onClick.AddListener(()=>OnItemTransfer(Player,pi, true)); 
-                Text txt = nwewObj.GetComponentInChildren<Text>();
+                GameObject newObj = Instantiate(ScrollButt);
+                newObj.transform.SetParent(ScrollContentTrade1.transform);
+                newObj.transform.localScale = new Vector3(1, 1, 1);
+                newObj.GetComponent<Button>().onClick.AddListener(()=>OnItemTransfer(Player,pi, true)); 
+                Text txt = newObj.GetComponentInChildren<Text>();
                 if (txt != null) {
                     if (pi == Player.Selected) {
                         newtext = "*" + newtext + "*";
@@ -497,19 +497,19 @@ public class JGlobal : MonoBehaviour {
                     txt.text = newtext;
                 }
             }
-            Vector2 rrr = ScrollContentTrade1.GetComponent<RectTransform>().offsetMin;
-            rrr = new Vector2(rrr.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Player.BackPack.Count);
-            ScrollContentTrade1.GetComponent<RectTransform>().offsetMin = rrr;
+            Vector2 offset = ScrollContentTrade1.GetComponent<RectTransform>().offsetMin;
+            offset = new Vector2(offset.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Player.BackPack.Count);
+            ScrollContentTrade1.GetComponent<RectTransform>().offsetMin = offset;
 
             for (int i = 0; i < Foe.BackPack.Count; i++)
             {
                 PocketItem pi = Foe.BackPack[i];
                 string newtext = pi.ShortName + "     x" + pi.Qnty + " [" + pi.Cost * Foe.JU.ShoppingBonus + "]" + Foe.Coins.Desc;
-                GameObject nwewObj = Instantiate(ScrollButt);
-                nwewObj.transform.SetParent(ScrollContentTrade2.transform);
-                nwewObj.transform.localScale = new Vector3(1, 1, 1);
-                nwewObj.GetComponent<Button>().onClick.AddListener(()=> OnItemTransfer(Foe, pi, false)); 
-                Text txt = nwewObj.GetComponentInChildren<Text>();
+                GameObject newObj = Instantiate(ScrollButt);
+                newObj.transform.SetParent(ScrollContentTrade2.transform);
+                newObj.transform.localScale = new Vector3(1, 1, 1);
+                newObj.GetComponent<Button>().onClick.AddListener(()=> OnItemTransfer(Foe, pi, false)); 
+                Text txt = newObj.GetComponentInChildren<Text>();
                 if (txt != null)
                 {
                     if (pi == Foe.Selected)
@@ -519,9 +519,9 @@ public class JGlobal : MonoBehaviour {
                     txt.text = newtext;
                 }
             }
-            rrr = ScrollContentTrade2.GetComponent<RectTransform>().offsetMin;
-            rrr = new Vector2(rrr.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Foe.BackPack.Count);
-            ScrollContentTrade2.GetComponent<RectTransform>().offsetMin = rrr;
+            offset = ScrollContentTrade2.GetComponent<RectTransform>().offsetMin;
+            offset = new Vector2(offset.x, -ScrollButt.GetComponent<RectTransform>().sizeDelta.y * Foe.BackPack.Count);
+            ScrollContentTrade2.GetComponent<RectTransform>().offsetMin = offset;
         }
     }
 

@@ -45,25 +45,25 @@ public class Unit : MonoBehaviour
 
     public string GetWoundPlace(int i)
     {
-        string wReductor = string.Empty;
+        string place = string.Empty;
 
         switch (i)
         {
             case 0:
-                wReductor = "arm";
+                place = "arm";
                 break;
             case 1:
-                wReductor = "head";
+                place = "head";
                 break;
             case 2:
-                wReductor = "leg";
+                place = "leg";
                 break;
             case 3:
             default:
-                wReductor = "torso";
+                place = "torso";
                 break;
         }
-        return wReductor;
+        return place;
     }
     
     public void Init(ItemCollection BasePocketItemCollection)
@@ -268,7 +268,7 @@ public class Unit : MonoBehaviour
         }
     }
 
-    public void SpawItem(string s, int Q)
+    public void SpawnItem(string s, int Q)
     {
         if (!s.Equals(Coins.iName))
         {

@@ -261,7 +261,7 @@ public	Transform FoeHits;
                 ResText.text += "\n " + item;
                 int q = Foe.GetCount(item);
                 Foe.RemoveItem(item, q);
-                Player.SpawItem(item, q);
+                Player.SpawnItem(item, q);
             }
             
             Player.AddGold(m);
@@ -388,11 +388,11 @@ public	Transform FoeHits;
     /// </summary>
     private void RebuildDNA()
     {
-        int[,] Tycho = { {1,1,1,1,1 },
-                         {1,4,1,4,1 },
-                         {0,1,2,4,0 },
-                         {0,1,2,4,5 }
-                       };
+        int[,] MovesByCR = { {1,1,1,1,1 },
+                             {1,4,1,4,1 },
+                             {0,1,2,4,0 },
+                             {0,1,2,4,5 }
+                           };
 
 
         if (FoeDNA == null)
@@ -402,7 +402,7 @@ public	Transform FoeHits;
 
         for (int i = 0; i < MaxAttacks; i++)
         {
-            FoeDNA[i] = Tycho[CR - 1, UnityEngine.Random.Range(0, 5)];
+            FoeDNA[i] = MovesByCR[CR - 1, UnityEngine.Random.Range(0, 5)];
         }
     }
 
