@@ -26,6 +26,7 @@ public static class Host
     /// <summary>Clicks the visible button with that object name or label, else the first whose label starts with it.</summary>
     public static bool Click(string name)
     {
+        if (name.Length == 0) { return false; }
         Button[] buttons = Object.FindObjectsOfType<Button>().Where(b => b.enabled && Visible(b)).ToArray();
         Button B = buttons.FirstOrDefault(b => b.name == name || Label(b) == name)
             ?? buttons.FirstOrDefault(b => Label(b).StartsWith(name, StringComparison.Ordinal));

@@ -74,6 +74,7 @@ public class MenuTests : Play
     {
         Assert.True(Directory.Exists(Path.Combine(DataPath, "saves", "3")));
         Assert.False(Host.Click("Continue"));
+        Assert.False(Host.Click(""));
 
         Click("New");
         Wait(0.5f);
