@@ -25,6 +25,12 @@ public class MapDialogTests : Play
         Wait(0.1f);
         Assert.Contains("Village: Village", Host.Screen());
         Assert.Contains("Quests: [ ]", Host.Screen());
+
+        // a location whose dialog has no resource opens an empty one
+        GameObject.Find("Village").GetComponent<Location>().DialogFile = "nowhere";
+        Visit("Village");
+        Assert.Empty(PlayerLoop.Errors);
+        Assert.Equal("none", JDC.JDM.CurrentDialog.name);
     }
 
     [Fact]
@@ -43,6 +49,14 @@ public class MapDialogTests : Play
         Assert.Equal("Good day.", Text("PlayerSays"));
         Assert.Null(GameObject.Find("FoeSays"));
         Assert.Equal("bubble_NORMAL", JDC.PBubl.sprite.name);
+
+        // a piece with no space to break at is cut at 80 characters
+        JDC.JDM.CurrentDialog.Options[0].Phrases[0].Text = new string('a', 90);
+        Choose("Let's trade.");
+        Assert.Equal(new string('a', 80), Text("FoeSays"));
+        Key(KeyCode.Space);
+        Wait(0.1f);
+        Assert.Equal(new string('a', 10), Text("FoeSays"));
     }
 
     [Fact]

@@ -418,6 +418,8 @@ public class JDialogManager
                 {
                     maxChars--;
                 }
+                if (maxChars == 0)
+                    maxChars = CPS;//no space to break at: cut at the limit
                 phrasalBit = phrasalCollector.Substring(0, maxChars);//copies
                 phrasalCollector = phrasalCollector.Remove(0, maxChars);//cut off the copyed
                 maxChars = CPS;//reset to def
@@ -719,7 +721,8 @@ public class JDialogManager
             Debug.Log ("Could not load text asset ");
         }
         CurrentDialog = new JDialog();
-        JsonUtility.FromJsonOverwrite (mydata.ToString (),CurrentDialog);
+        if (mydata != null)
+            JsonUtility.FromJsonOverwrite (mydata.ToString (),CurrentDialog);
         int lang = (int)LN;
         //вставляем перевод
         string localized_name = name+"_res";
@@ -727,6 +730,7 @@ public class JDialogManager
         if (localized_data == null)
         {
             Debug.Log("Could not load text asset ");
+            return;
         }
         OptionLanguageRecordFile languageidtable = new OptionLanguageRecordFile();
         JsonUtility.FromJsonOverwrite(localized_data.ToString(), languageidtable);
