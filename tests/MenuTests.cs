@@ -121,6 +121,7 @@ public class MenuTests : Play
         Visit("Village");
         Assert.StartsWith("Welcome", Text("FoeSays"));
         Assert.Equal(0, JDC.JMC.TravelerIco.transform.localPosition.x);
+        Assert.False((bool)typeof(MapControl).GetField("isTraveling", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(JDC.JMC));
     }
 
     [Fact]

@@ -152,7 +152,7 @@ public class MapControl : MonoBehaviour
             if (time <= 0) {
                 GoToInstant(Selected);
             }
-            if (time >= 0)
+            if (time > 0)
             {
                 isTraveling = true;
                 time-=DT;
