@@ -351,6 +351,7 @@ public class Unit : MonoBehaviour
                 {
                     BackPack[i] = BackPack[BackPack.Count-1];
                     BackPack.RemoveAt(BackPack.Count-1);
+                    i--;
                 }
             }
         }
