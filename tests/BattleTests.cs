@@ -84,6 +84,22 @@ public class BattleTests : Play
     }
 
     [Fact]
+    public void SixRageTokensCostAnHPAndAtTheLastHPEndTheFightWhoseArmorHPEndsWithIt()
+    {
+        Unit player = Unit("player");
+        player.AddItem(UM.IW.FindItem("mail"), 1);
+        player.Wear("mail");
+        Unit("bandit").HP = 1;
+        FightBandit();
+        object specs = typeof(JBattle).GetField("FoeBS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(JB);
+        specs.GetType().GetField("RageTokens").SetValue(specs, 6);
+        Wait(3.5f);
+        Assert.StartsWith("Player wins!", Text("Loot"));
+        Wait(112);
+        Assert.Equal(4, player.HP);
+    }
+
+    [Fact]
     public void CharmsOfWornItemsHideButtonsAndArmorAddsHP()
     {
         Unit player = Unit("player");

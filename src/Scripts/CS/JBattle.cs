@@ -198,8 +198,8 @@ public	Transform FoeHits;
         Player.AnmPlay("ResetAll");
         Foe.AnmPlay("ResetAll");
 
-        Player.HP = PHP;
-        Foe.HP = FHP;
+        Player.HP = Mathf.Min(PHP, Player.HP);//the HP of worn armor ends with the fight
+        Foe.HP = Mathf.Min(FHP, Foe.HP);
 
         PlayerBS.RageTokens = 0;
         FoeBS.RageTokens = 0;
@@ -760,6 +760,7 @@ public	Transform FoeHits;
 
         while (FoeAction > 0)
         {
+            DT = Time.deltaTime;
             FoeAction -= (DT);
 
             if (PlayerG == GUARD.RET)
@@ -809,6 +810,7 @@ public	Transform FoeHits;
         while (PlayerAction > 0)
         {
             CheckFoeAI();
+            DT = Time.deltaTime;
             PlayerAction -= (DT);
 
             if (FoeG == GUARD.RET)
@@ -1014,8 +1016,8 @@ public	Transform FoeHits;
         if (PlayerBS.AP > 2 && WaistedPS.isPlaying) { WaistedPS.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear); }
         if (FoeBS.AP > 2 && WaistedPSFoe.isPlaying) { WaistedPSFoe.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear); }
 
-        if(FoeBS.RageTokens == 6) { FHP--; FoeBS.RageTokens = 0; }
-        if(PlayerBS.RageTokens == 6) { PHP--; PlayerBS.RageTokens = 0; }
+        if(FoeBS.RageTokens == 6) { FHP--; FoeBS.RageTokens = 0; CheckDeath(); }
+        if(PlayerBS.RageTokens == 6) { PHP--; PlayerBS.RageTokens = 0; CheckDeath(); }
     }
 
 
