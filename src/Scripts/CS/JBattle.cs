@@ -752,16 +752,13 @@ public	Transform FoeHits;
     /// </summary>
     IEnumerator foeHit()
     {
-        float DT = Time.deltaTime;
-
         FoeAction = FoeTiming;
 
         if (!isPlayerTurn && FoeG != GUARD.RET && FoeG != GUARD.SPLL) { Foe.AnmPlay("isCharging");}
 
         while (FoeAction > 0)
         {
-            DT = Time.deltaTime;
-            FoeAction -= (DT);
+            FoeAction -= Time.deltaTime;
 
             if (PlayerG == GUARD.RET)
             {
@@ -802,16 +799,13 @@ public	Transform FoeHits;
 
     private IEnumerator playerHit()
     {
-        float DT = Time.deltaTime;
-
         PlayerAction = PlayerTiming;
         if (isPlayerTurn && PlayerG != GUARD.RET) { Player.AnmPlay("isCharging"); }
 
         while (PlayerAction > 0)
         {
             CheckFoeAI();
-            DT = Time.deltaTime;
-            PlayerAction -= (DT);
+            PlayerAction -= Time.deltaTime;
 
             if (FoeG == GUARD.RET)
             {
